@@ -13,6 +13,7 @@ namespace Jaldefen.Mve.Testing {
         public ElevationFilter() {
             AddInPort("Mesh", typeof(Mesh));
             AddOutPort("Mesh", typeof(Mesh));
+            OnConnectEvent += new ConnectCallBack(Connect);
         }
 
         public override void Execute() {
