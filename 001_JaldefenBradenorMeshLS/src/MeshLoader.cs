@@ -108,6 +108,13 @@ namespace Jaldefen.Bradenor.MeshLS {
 		}
 
 		/// <summary>
+		/// Prepares a MeshLoaderSetup to show.
+		/// </summary>
+		public override ModuleSetup InvokeSetup() {
+			return new MeshLoaderSetup(this, nameOfFile);
+		}
+
+		/// <summary>
 		/// Method to save inner module state.
 		/// </summary>
 		/// <param name="config"></param>

@@ -430,7 +430,7 @@ namespace Jaldefen.Bradenor.MeshLS
 			for(int j = 0; j < dataSet.vertexAttrs.Length; j++)
 			{
 				UniformDataArray attrs = dataSet.vertexAttrs[j];
-				if(attrs.ElemType == typeof(byte))
+				if(attrs != null && attrs.ElemType == typeof(byte))
 				{
 					attrs[i] = new MveInt((int)buffer[pos]);
 					pos += 1;
