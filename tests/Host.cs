@@ -2,6 +2,9 @@ using System.IO;
 using System.Xml;
 using Jaldefen.Mve.Core;
 
+// Modules print to the console, which some tests read, and setup dialogs are Windows Forms.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MveTests {
 	/// <summary>Drives modules the way the host does, and feeds given data into their inputs.</summary>
 	public class Source : Module {
@@ -35,6 +38,22 @@ namespace MveTests {
 			string path = Path.Combine(Path.GetTempPath(), "mvetests-" + name);
 			System.IO.File.WriteAllText(path, text);
 			return path;
+		}
+
+		/// <summary>What one module writes, another reads and writes back the same.</summary>
+		public static void ConfigRoundTrip(Module written, Module read) {
+			string xml = Written(written).OuterXml;
+			read.ReadConfig(Written(written));
+			Xunit.Assert.Equal(xml, Written(read).OuterXml);
+		}
+
+		public static string Console(System.Action action) {
+			TextWriter old = System.Console.Out;
+			StringWriter output = new StringWriter();
+			System.Console.SetOut(output);
+			try { action(); }
+			finally { System.Console.SetOut(old); }
+			return output.ToString();
 		}
 
 		public static string File(string name, byte[] bytes) {
