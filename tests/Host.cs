@@ -6,7 +6,7 @@ using Jaldefen.Mve.Core;
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MveTests {
-	/// <summary>Drives modules the way the host does, and feeds given data into their inputs.</summary>
+	/// <summary>Feeds given data into another module's input, as an upstream module would.</summary>
 	public class Source : Module {
 		public Source(System.Type type) { AddOutPort("Output", type); }
 		public IDataObject Data;
@@ -22,9 +22,13 @@ namespace MveTests {
 	}
 
 	public static class Host {
-		public static XmlElement Config(string xml) {
+		public static XmlElement Config(string xml) { return Parse("<config>" + xml + "</config>"); }
+
+		public static XmlElement Attributes(string attributes) { return Parse("<config " + attributes + "/>"); }
+
+		static XmlElement Parse(string xml) {
 			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<config>" + xml + "</config>");
+			doc.LoadXml(xml);
 			return doc.DocumentElement;
 		}
 
@@ -34,11 +38,7 @@ namespace MveTests {
 			return config;
 		}
 
-		public static string File(string name, string text) {
-			string path = Path.Combine(Path.GetTempPath(), "mvetests-" + name);
-			System.IO.File.WriteAllText(path, text);
-			return path;
-		}
+		public static string File(string name, string text) { return File(name, System.Text.Encoding.UTF8.GetBytes(text)); }
 
 		/// <summary>What one module writes, another reads and writes back the same.</summary>
 		public static void ConfigRoundTrip(Module written, Module read) {

@@ -66,18 +66,12 @@ namespace MveTests {
 		[Fact]
 		public void ConfigKeepsMaskAndIgnoresIncompleteConfig() {
 			ConvSource source = new ConvSource();
-			XmlLike(source, "pos00='1' pos01='2' pos02='3' pos10='4' pos11='5' pos12='6' pos20='7' pos21='8' pos22='9.5'");
+			source.ReadConfig(Host.Attributes("pos00='1' pos01='2' pos02='3' pos10='4' pos11='5' pos12='6' pos20='7' pos21='8' pos22='9.5'"));
 			ConvSource copy = new ConvSource();
 			copy.ReadConfig(Host.Written(source));
 			Assert.Equal(new[] { 1, 4, 7, 2, 5, 8, 3, 6, 9.5 }, Mask(copy));
-			XmlLike(copy, "pos00='0' pos01='0'");
+			copy.ReadConfig(Host.Attributes("pos00='0' pos01='0'"));
 			Assert.Equal(new[] { 1, 4, 7, 2, 5, 8, 3, 6, 9.5 }, Mask(copy));
-		}
-
-		static void XmlLike(ConvSource source, string attributes) {
-			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-			doc.LoadXml("<config " + attributes + "/>");
-			source.ReadConfig(doc.DocumentElement);
 		}
 
 		static double[] SetupOk(string entry, string centre) {
