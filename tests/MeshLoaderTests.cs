@@ -44,6 +44,7 @@ namespace MveTests {
 			Assert.Equal(new Normal3D(1, 0, 0), mesh.GetCellAttrs("Triangle", "Normal3D")[1]);
 			Assert.Equal(new Normal3D(1, 0, 0), mesh.GetPointAttrs("Normal3D")[3]);
 			Assert.Equal(new[] { 0, -1, -1 }, ((TriangleNeighbor)mesh.GetCellAttrs("Triangle", "TriangleNeighbor")[1]).Neighbours);
+			Assert.Equal(4, Load(Host.File("bare.tri", Tri.Replace("# ", ""))).Points.Count);
 		}
 
 		static readonly Point3D[] Square = { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0), new Point3D(1, 1, 0) };
@@ -58,20 +59,26 @@ namespace MveTests {
 			Assert.Equal(new Normal3D(0, 0, 1), mesh.GetCellAttrs("Triangle", "Normal3D")[1]);
 		}
 
-		[Fact]
-		public void LoadsBinaryStlMergingEqualCorners() {
+		static byte[] BinaryStl(params float[][] triangles) {
 			MemoryStream bytes = new MemoryStream();
 			BinaryWriter w = new BinaryWriter(bytes);
 			w.Write(new byte[80]);
-			w.Write(2u);
-			foreach (float[] corners in new[] { new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, new float[] { 1, 0, 0, 1, 1, 0, 0, 1, 0 } }) {
+			w.Write((uint)triangles.Length);
+			foreach (float[] corners in triangles) {
 				foreach (float f in new float[] { 0, 0, 1 }.Concat(corners)) w.Write(f);
 				w.Write((short)0);
 			}
-			Mesh mesh = Load(Host.File("b.stl", bytes.ToArray()));
+			return bytes.ToArray();
+		}
+
+		[Fact]
+		public void LoadsBinaryStlMergingEqualCorners() {
+			Mesh mesh = Load(Host.File("b.stl", BinaryStl(new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, new float[] { 1, 0, 0, 1, 1, 0, 0, 1, 0 })));
 			Assert.Equal(Square, Points(mesh));
 			Assert.Equal(new[] { new Triangle(0, 1, 2), new Triangle(1, 3, 2) }, Triangles(mesh));
 			Assert.Equal(new Normal3D(0, 0, 1), mesh.GetCellAttrs("Triangle", "Normal3D")[0]);
+			mesh = Load(Host.File("degenerate.stl", BinaryStl(new float[] { 0, 0, 0, 0, 0, 0, 1, 0, 0 }, new float[] { 1, 0, 0, 1, 1, 0, 0, 1, 0 })));
+			Assert.Equal(new[] { new Triangle(0, 0, 1), new Triangle(1, 2, 3) }, Triangles(mesh));
 		}
 
 		[Fact]
@@ -83,25 +90,43 @@ namespace MveTests {
 			Polygon quad = (Polygon)cells[0];
 			Assert.Equal(new[] { 0, 1, 3, 2 }, Enumerable.Range(0, quad.PointCount).Select(quad.GetPoint));
 			Assert.Equal(3, ((Polygon)cells[1]).PointCount);
+			mesh = Load(Host.File("red.ply", "ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\n"
+				+ "element face 1\nproperty list uchar int vertex_indices\nproperty uchar red\nend_header\n0 0 0\n1 0 0\n0 1 0\n3 0 1 2 255\n"));
+			Assert.Equal(3, ((Polygon)mesh.GetCells(typeof(Polygon))[0][0]).PointCount);
 		}
 
 		[Theory]
-		[InlineData(false, "property float nx\nproperty float ny\nproperty float nz\n")]
-		[InlineData(true, "")]
-		public void LoadsBinaryPly(bool bigEndian, string extraProperties) {
+		[InlineData(false, "property float nx\nproperty float ny\nproperty float nz\nproperty uchar red\n", "\n", "uchar")]
+		[InlineData(true, "", "\n", "uchar")]
+		[InlineData(false, "", "\r\n", "int")]
+		[InlineData(true, "", "\n", "int")]
+		public void LoadsBinaryPly(bool bigEndian, string extraProperties, string newLine, string countType) {
 			MemoryStream bytes = new MemoryStream();
-			string header = "ply\nformat binary_" + (bigEndian ? "big" : "little") + "_endian 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\n"
-				+ extraProperties + "element face 1\nproperty list uchar int vertex_indices\nend_header\n";
+			string header = ("ply\nformat binary_" + (bigEndian ? "big" : "little") + "_endian 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\n"
+				+ extraProperties + "element face 1\nproperty list " + countType + " int vertex_indices\nend_header\n").Replace("\n", newLine);
 			bytes.Write(Encoding.ASCII.GetBytes(header), 0, header.Length);
 			Action<byte[]> write = b => { if (bigEndian) Array.Reverse(b); bytes.Write(b, 0, b.Length); };
-			foreach (Point3D p in Square.Take(3))
+			foreach (Point3D p in Square.Take(3)) {
 				foreach (float f in new[] { (float)p.X, (float)p.Y, (float)p.Z }.Concat(extraProperties == "" ? new float[0] : new float[] { 0, 0, 1 }))
 					write(BitConverter.GetBytes(f));
-			bytes.WriteByte(3);
+				if (extraProperties != "") bytes.WriteByte((byte)(200 + p.X));
+			}
+			if (countType == "uchar") bytes.WriteByte(3);
+			else write(BitConverter.GetBytes(3));
 			foreach (int i in new[] { 2, 1, 0 }) write(BitConverter.GetBytes(i));
-			Mesh mesh = Load(Host.File(bigEndian ? "be.ply" : "le.ply", bytes.ToArray()));
+			string path = Host.File(bigEndian ? "be.ply" : "le.ply", bytes.ToArray());
+			Mesh mesh = Load(path);
 			Assert.Equal(Square.Take(3), Points(mesh));
 			Assert.Equal(new[] { new Triangle(2, 1, 0) }, Triangles(mesh));
+			if (extraProperties != "") Assert.Equal("201", new ReaderPly().ReadFile(path).vertexAttrs[3][1].ToString());
+		}
+
+		[Fact]
+		public void CellNormalsOfPolygonsStayWithThePolygons() {
+			DataSet dataSet = new DataSet(3, 1, 0);
+			dataSet.AddPolygon(0, new Polygon(new[] { 0, 1, 2 }));
+			dataSet.AddCellNormal(0, new Normal3D(0, 0, 1));
+			Assert.Equal(new Normal3D(0, 0, 1), dataSet.GetMesh().GetCellAttrs("Polygon", "Normal3D")[0]);
 		}
 
 		public static byte[] Cmx(int objects, int vertices) {

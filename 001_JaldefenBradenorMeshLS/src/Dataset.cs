@@ -102,12 +102,11 @@ namespace Jaldefen.Bradenor.MeshLS {
 					mesh.AddPointAttrs(typeof(Normal3D).Name, verticesNormalsArray);
 				}
 				if (containsCellsNormals) {
-					// Cell attributes are registered under the Triangle cell name even when cells
-					// are polygons.
-					mesh.AddCellAttrs(typeof(Triangle).Name, typeof(Normal3D).Name, cellNormalsArray);
+					// Cell attributes are registered under the same cell name as the cells.
+					mesh.AddCellAttrs(containsPolygons ? typeof(Polygon).Name : typeof(Triangle).Name, typeof(Normal3D).Name, cellNormalsArray);
 				}
 				if (containsCellsNeighbours) {
-					mesh.AddCellAttrs(typeof(Triangle).Name, typeof(TriangleNeighbor).Name, cellNeighboursArray);
+					mesh.AddCellAttrs(containsPolygons ? typeof(Polygon).Name : typeof(Triangle).Name, typeof(TriangleNeighbor).Name, cellNeighboursArray);
 				}
 			}
 			return mesh;

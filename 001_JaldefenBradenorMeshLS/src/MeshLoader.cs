@@ -196,8 +196,8 @@ namespace Jaldefen.Bradenor.MeshLS {
 
 		private void ReadStlFile() {
 			StreamReader file = new StreamReader(nameOfFile);
-			// An ASCII STL starts with "solid"; anything else goes to the binary reader.
-			string buff = file.ReadLine().ToLower();
+			// An ASCII STL starts with "solid"; anything else, an empty file too, goes to the binary reader.
+			string buff = (file.ReadLine() ?? "").ToLower();
 			file.Close();
 			if (buff.StartsWith("solid")) {
 				ReadAsciiStlFile();

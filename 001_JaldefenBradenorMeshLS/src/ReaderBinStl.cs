@@ -41,13 +41,12 @@ namespace Jaldefen.Bradenor.MeshLS{
 			FileStream fileStream =  new FileStream(fileName, FileMode.Open, FileAccess.Read);
 			BinaryReader binReader = new BinaryReader(fileStream);
 
-			// file starts with 80 byte header then follows number of cells
-			binReader.BaseStream.Position = 80;
-			// Each record is 50 bytes: a 12-byte normal, three 12-byte vertices and a 2-byte
-			// attribute, which is skipped.
-			numberOfCells = (int)binReader.ReadUInt32();
-
 			try {
+				// file starts with 80 byte header then follows number of cells
+				binReader.BaseStream.Position = 80;
+				// Each record is 50 bytes: a 12-byte normal, three 12-byte vertices and a 2-byte
+				// attribute, which is skipped.
+				numberOfCells = (int)binReader.ReadUInt32();
 				for(int i=0; i<numberOfCells; i++) {
 					ReadTriangleNormal(binReader);
 					ReadTriangleVertex(binReader);
@@ -107,9 +106,9 @@ namespace Jaldefen.Bradenor.MeshLS{
 			// Vertices equal as Point3D keys share one index, so two triangles with a common
 			// corner reuse it; 3 triangles with 9 corners but 4 distinct points give 4 vertices.
 			Triangle newTriangle = new Triangle(0, 0, 0);
-			// The first triangle's corners get 0, 1, 2 without lookup; if two of them are equal,
-			// Hashtable.Add throws.
-			if (numberOfVertices == 0) {
+			// The first triangle's corners get 0, 1, 2 without lookup when all three differ; a
+			// degenerate first triangle takes the lookups below.
+			if (numberOfVertices == 0 && !vertex1.Equals(vertex2) && !vertex1.Equals(vertex3) && !vertex2.Equals(vertex3)) {
 				verticesHash.Add(vertex1, 0);
 				verticesHash.Add(vertex2, 1);
 				verticesHash.Add(vertex3, 2);

@@ -47,7 +47,7 @@ namespace Jaldefen.Bradenor.MeshLS{
 			}
 			// Test if file is of type CAR_3D
 			binReader.BaseStream.Position=9;
-			if (binReader.ReadByte()!=1) {
+			if (binReader.BaseStream.ReadByte()!=1) {
 				fileStream.Close();
 				throw new MveException("Input file isn't car model.");
 			}

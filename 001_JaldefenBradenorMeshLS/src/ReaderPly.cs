@@ -45,11 +45,15 @@ namespace Jaldefen.Bradenor.MeshLS
 			int headerLength = 0;
 			try
 			{
+				// header lines end with \n or \r\n; the byte after "ply" tells which
+				sr.BaseStream.Position = 3;
+				int newLineLength = sr.BaseStream.ReadByte() == '\r' ? 2 : 1;
+				sr.BaseStream.Position = 0;
 				List<PropertyInfo> vertexPropertyInfoList = new List<PropertyInfo>();
 				while((line = sr.ReadLine()) != null && !line.StartsWith("end_header"))
 				{
 					this.actualLine++;
-					headerLength += line.Length + 1;			// + 1 for \n
+					headerLength += line.Length + newLineLength;
 
 					if(line.StartsWith("element ver")) 
 					{
@@ -144,6 +148,9 @@ namespace Jaldefen.Bradenor.MeshLS
 								break;
 							case ReadingStage.face:
 								segments = line.Split(' ');
+								// only the vertex index list is read; scalar face properties are skipped
+								if(segments[1] != "list")
+									break;
 								switch(segments[2])
 								{
 								
@@ -222,7 +229,7 @@ namespace Jaldefen.Bradenor.MeshLS
 				}
 				
 				// write headerLength
-				headerLength += line.Length + 1;
+				headerLength += line.Length + newLineLength;
 
 				if(headersRead != 0)
 				{
@@ -430,11 +437,12 @@ namespace Jaldefen.Bradenor.MeshLS
 			for(int j = 0; j < dataSet.vertexAttrs.Length; j++)
 			{
 				UniformDataArray attrs = dataSet.vertexAttrs[j];
-				if(attrs != null && attrs.ElemType == typeof(byte))
+				Type type = dataSet.vertexPropertyInfoList[j + 3].type;
+				if(attrs != null && type == typeof(byte))
 				{
 					attrs[i] = new MveInt((int)buffer[pos]);
-					pos += 1;
 				}
+				pos += System.Runtime.InteropServices.Marshal.SizeOf(type);
 			}
 
 			return pos;
@@ -460,6 +468,8 @@ namespace Jaldefen.Bradenor.MeshLS
 						triangleCount = buffer[0];
 					if(listLengthLength ==2)
 						triangleCount = BitConverter.ToUInt16(reverse2(buffer, 0), 0);
+					if(listLengthLength == 4)
+						triangleCount = (int)BitConverter.ToUInt32(reverse4(buffer, 0), 0);
 					pointIndex = new int[triangleCount];
 					
 					itemBuffer = r.ReadBytes(triangleCount * ListItemLength);
@@ -494,6 +504,8 @@ namespace Jaldefen.Bradenor.MeshLS
 						triangleCount = buffer[0];
 					if(listLengthLength == 2)
 						triangleCount = BitConverter.ToUInt16(buffer, 0);
+					if(listLengthLength == 4)
+						triangleCount = (int)BitConverter.ToUInt32(buffer, 0);
 					pointIndex = new int[triangleCount];
 
 					itemBuffer = r.ReadBytes(triangleCount * ListItemLength);

@@ -66,7 +66,7 @@ namespace Jaldefen.Bradenor.MeshLS
 			// oriznuti arraylist containeru
 			cellNormalsArray.TrimToSize();
 			// nastaveni - pocet cell vcetne normal a pocet trojuhelniku se musi shodovat
-			numberOfCells = cellNormalsArray.Capacity;
+			numberOfCells = cellNormalsArray.Count;
 
 			/* kontrola vstupniho souboru - pocet bunek se nerovna s poctem normal v bunkach */
 			if(numberOfCells != cellRead)
@@ -166,8 +166,8 @@ namespace Jaldefen.Bradenor.MeshLS
 		private Triangle StoreVertexAndGetTriangle(Point3D vertex1, Point3D vertex2, Point3D vertex3)
 		{
 			Triangle actualTriangle = new Triangle(0, 0, 0);
-			/* pokud atribut numberOfVertices je 0 povazuje se to za zacatek ukladani */
-			if(numberOfVertices == 0)
+			/* pokud atribut numberOfVertices je 0 povazuje se to za zacatek ukladani, shodne vrcholy prvniho trojuhelniku jdou pres hash nize */
+			if(numberOfVertices == 0 && !vertex1.Equals(vertex2) && !vertex1.Equals(vertex3) && !vertex2.Equals(vertex3))
 			{
 				/* do hash se ulozi vsechny vrcholy a nastavi se jimi index v tom poradi, v jakem prisly */
 				verticesHash.Add(vertex1, 0);

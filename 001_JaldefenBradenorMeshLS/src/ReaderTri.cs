@@ -41,12 +41,12 @@ namespace Jaldefen.Bradenor.MeshLS
 					line = line.Trim();
 					line = line.ToUpper();
 
-					if(line.IndexOf("NUMBER OF TRI") > 0) 
+					if(line.IndexOf("NUMBER OF TRI") >= 0) 
 					{
 						numberOfCells = IntNumber(line);
 						headersRead--;
 					}
-					else if(line.IndexOf("NUMBER OF VER") > 0)
+					else if(line.IndexOf("NUMBER OF VER") >= 0)
 					{
 						numberOfVertices = IntNumber(line);
 						headersRead--;
@@ -261,7 +261,7 @@ namespace Jaldefen.Bradenor.MeshLS
 				actualTriangle = ReadTriangle(line);
 				
 				// kontrola souboru - nesrovnatelnost bodu s vrcholy
-				if(actualTriangle.V1 < 0 || actualTriangle.V2 < 0 || actualTriangle.V3 < 0 || actualTriangle.V1 > numberOfVertices || actualTriangle.V2 > numberOfVertices || actualTriangle.V3 > numberOfVertices)
+				if(actualTriangle.V1 < 0 || actualTriangle.V2 < 0 || actualTriangle.V3 < 0 || actualTriangle.V1 >= numberOfVertices || actualTriangle.V2 >= numberOfVertices || actualTriangle.V3 >= numberOfVertices)
 				{
 					exception = "Error in input file on line " + this.actualLine + " - index is greater then number of vertices.";
 					throw new MveException(null);
@@ -344,7 +344,7 @@ namespace Jaldefen.Bradenor.MeshLS
 				actualCellNeighbors = ReadTriangleNeighbor(line);
 
 				// kontrola souboru - nesrovnatelnost bodu s vrcholy
-				if(actualCellNeighbors.Neighbours[0] > numberOfCells || actualCellNeighbors.Neighbours[1] > numberOfCells || actualCellNeighbors.Neighbours[2] > numberOfCells)
+				if(actualCellNeighbors.Neighbours[0] >= numberOfCells || actualCellNeighbors.Neighbours[1] >= numberOfCells || actualCellNeighbors.Neighbours[2] >= numberOfCells)
 				{
 					exception = "Error in input file on line " + this.actualLine + " - index is greater then number of vertices.";
 					throw new MveException(null);
