@@ -50,6 +50,13 @@ namespace MveTests {
 			string noNormals = MeshLoaderTests.Tri.Substring(0, MeshLoaderTests.Tri.IndexOf("[Triangles' Normals]"));
 			Exception refused = Assert.Throws<MveException>(() => Save(noNormals, path, 2, AllFlags));
 			Assert.Equal("Stl format needs triangle normals.", refused.Message);
+			Mesh fewNormals = MeshLoaderTests.Load(Host.File("few.tri", MeshLoaderTests.Tri));
+			fewNormals.AddCellAttrs("Triangle", "Normal3D", new UniformDataArray(typeof(Normal3D), 1));
+			MeshSaver saver = new MeshSaver();
+			saver.ReadConfig(Host.Config("<Output_file path='" + path + "' type='2'/>" + AllFlags));
+			Source.Into(saver, "Input", fewNormals);
+			refused = Assert.Throws<MveException>(() => saver.Run());
+			Assert.Equal("Number of triangle normals and number of triangles is not same.", refused.Message);
 		}
 
 		[Fact]

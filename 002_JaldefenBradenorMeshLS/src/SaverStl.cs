@@ -75,7 +75,7 @@ namespace Jaldefen.Bradenor.MeshLS
 
         /// <summary>
         /// Reads normals for cells, not for cells attrs
-        /// throws MveException if there are more normals than cells or no normals at all
+        /// throws MveException if there are more or fewer normals than cells or no normals at all
         /// </summary>
         /// <param name="mesh">Mesh to read cells normals from</param>
         void ReadCellsNormals(Mesh mesh)
@@ -113,9 +113,9 @@ namespace Jaldefen.Bradenor.MeshLS
                 }                
             }
 
-            // Only a surplus of normals is rejected here. Fewer normals than triangles passes as
-            // long as at least one was found.
-            if (indexCell > numberOfCells)
+            // A surplus or a shortage of normals is rejected here; none at all gets its own
+            // message below.
+            if (indexCell != 0 && indexCell != numberOfCells)
             {
                 throw new MveException("Number of triangle normals and number of triangles is not same.");
             }
