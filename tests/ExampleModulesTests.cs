@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Examples;
@@ -64,7 +66,7 @@ namespace MveTests {
 	}
 
 	public class NumberSourceTests {
-		static ScalarNumber Run(NumberSource source) {
+		public static ScalarNumber Run(NumberSource source) {
 			source.Run();
 			return (ScalarNumber)source.GetOutPort("Output").Data;
 		}
@@ -118,18 +120,31 @@ namespace MveTests {
 	}
 
 	public class ScalarNumberTests {
+		static void InCulture(string name, Action action) {
+			CultureInfo old = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+			try { action(); }
+			finally { Thread.CurrentThread.CurrentCulture = old; }
+		}
+
 		[Fact]
-		public void WriteDataThenReadDataGivesNumberBack() {
+		public void WrittenNumberReadsBackUnderAnotherCulture() {
 			StringWriter text = new StringWriter();
 			XmlTextWriter writer = new XmlTextWriter(text);
 			writer.WriteStartElement("n");
-			new ScalarNumber { Val = -12.5 }.WriteData(writer);
+			InCulture("cs-CZ", () => new ScalarNumber { Val = -12.5 }.WriteData(writer));
 			writer.WriteEndElement();
 			XmlTextReader reader = new XmlTextReader(new StringReader(text.ToString()));
 			reader.Read();
 			ScalarNumber read = new ScalarNumber();
-			read.ReadData(reader);
+			InCulture("en-US", () => read.ReadData(reader));
 			Assert.Equal(-12.5, read.Val);
+			NumberSource source = new NumberSource();
+			source.ReadConfig(Host.Config("2.5"));
+			XmlElement config = null;
+			InCulture("cs-CZ", () => config = Host.Written(source));
+			InCulture("en-US", () => source.ReadConfig(config));
+			Assert.Equal(2.5, NumberSourceTests.Run(source).Val);
 		}
 
 		[Fact]

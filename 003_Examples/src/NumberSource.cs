@@ -65,7 +65,7 @@ namespace Examples
 			if (random != null)
 				config.InnerText = "random";
 			else
-				config.InnerText = val.ToString();
+				config.InnerText = val.ToString(Globals.nfi);
 		}
 
 		
@@ -82,7 +82,7 @@ namespace Examples
 			else
 			{
 				random = null;
-				val = double.Parse(config.InnerText.Trim());
+				val = double.Parse(config.InnerText.Trim(), Globals.nfi);
 			}
 		}
 

@@ -33,9 +33,8 @@ namespace Examples
 
 		public override void ReadData(XmlTextReader xmlTextReader)
 		{
-			// Parses with the current culture, while ToString uses Globals.nfi; the text written
-			// by WriteData must match what this parse expects.
-			Val = double.Parse( xmlTextReader.ReadString() );
+			// Parses with Globals.nfi, as WriteData and ToString format, whatever the current culture.
+			Val = double.Parse( xmlTextReader.ReadString(), Jaldefen.Mve.Core.Globals.nfi );
 		}
 
 
@@ -44,8 +43,7 @@ namespace Examples
 		/// </summary>
 		public override void WriteData(XmlTextWriter xmlTextWriter)
 		{
-			// Concatenation formats Val with the current culture.
-			xmlTextWriter.WriteString("" + Val);
+			xmlTextWriter.WriteString(Val.ToString(Jaldefen.Mve.Core.Globals.nfi));
 		}
 
 		public override IDataObject DeepCopy()
