@@ -78,7 +78,7 @@ namespace Jaldefen.Bradenor.MeshLS{
 		/// </summary>
 		/// <param name="binReader"></param>
 		private void ReadTriangleNormal(BinaryReader binReader) {
-			Normal3D normal= new Normal3D((double) binReader.ReadSingle(), (double) binReader.ReadSingle(), (double) binReader.ReadSingle());
+			Normal3D normal= new Normal3D(binReader.ReadSingle(), binReader.ReadSingle(), binReader.ReadSingle());
 			cellNormalsArray.Add(normal);
 		}
 
@@ -87,9 +87,9 @@ namespace Jaldefen.Bradenor.MeshLS{
 		/// </summary>
 		/// <param name="binReader"></param>
 		private void ReadTriangleVertex(BinaryReader binReader) {
-			Point3D vertex1 = new Point3D((double) binReader.ReadSingle(), (double) binReader.ReadSingle(), (double) binReader.ReadSingle());
-			Point3D vertex2 = new Point3D((double) binReader.ReadSingle(), (double) binReader.ReadSingle(), (double) binReader.ReadSingle());
-			Point3D vertex3 = new Point3D((double) binReader.ReadSingle(), (double) binReader.ReadSingle(), (double) binReader.ReadSingle());
+			Point3D vertex1 = new Point3D(binReader.ReadSingle(), binReader.ReadSingle(), binReader.ReadSingle());
+			Point3D vertex2 = new Point3D(binReader.ReadSingle(), binReader.ReadSingle(), binReader.ReadSingle());
+			Point3D vertex3 = new Point3D(binReader.ReadSingle(), binReader.ReadSingle(), binReader.ReadSingle());
 			
 			Triangle newTriangle = StoreVertexAndGetTriangle(vertex1, vertex2, vertex3);
 			cellArray.Add(newTriangle);

@@ -124,13 +124,13 @@ namespace Jaldefen.Bradenor.MeshLS{
 			firstIndex = indexOfVertex;
 			for (int i=0; i<numOfVert; i++){
 				// Vertex coordinates are stored as integers and kept unscaled.
-				vertex.X = (double) binReader.ReadInt32();
-				vertex.Y = (double) binReader.ReadInt32();
-				vertex.Z = (double) binReader.ReadInt32();
+				vertex.X = binReader.ReadInt32();
+				vertex.Y = binReader.ReadInt32();
+				vertex.Z = binReader.ReadInt32();
 				dataSet.AddVertex(indexOfVertex, vertex);
-				normal.Nx = (double) binReader.ReadSingle();
-				normal.Ny = (double) binReader.ReadSingle();
-				normal.Nz = (double) binReader.ReadSingle();
+				normal.Nx = binReader.ReadSingle();
+				normal.Ny = binReader.ReadSingle();
+				normal.Nz = binReader.ReadSingle();
 				dataSet.AddVertexNormal(indexOfVertex, normal);
 				// Skips the last 12 of each 36-byte vertex record.
 				binReader.BaseStream.Position += 12;
@@ -139,9 +139,9 @@ namespace Jaldefen.Bradenor.MeshLS{
 			for (int i=0; i<numOfTri; i++){
 				// Triangle indices are local to the object, so the object's first global vertex
 				// index is added; e.g. object two after 100 vertices turns 0 into 100.
-				tri.V1 = firstIndex + (int)binReader.ReadInt16();
-				tri.V2 = firstIndex + (int)binReader.ReadInt16();
-				tri.V3 = firstIndex + (int)binReader.ReadInt16();
+				tri.V1 = firstIndex + binReader.ReadInt16();
+				tri.V2 = firstIndex + binReader.ReadInt16();
+				tri.V3 = firstIndex + binReader.ReadInt16();
 				dataSet.AddTriangle(indexOfTriangle, tri);
 				binReader.BaseStream.Position += 2;
 				indexOfTriangle++;

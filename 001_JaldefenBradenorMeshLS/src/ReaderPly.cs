@@ -440,7 +440,7 @@ namespace Jaldefen.Bradenor.MeshLS
 				Type type = dataSet.vertexPropertyInfoList[j + 3].type;
 				if(attrs != null && type == typeof(byte))
 				{
-					attrs[i] = new MveInt((int)buffer[pos]);
+					attrs[i] = new MveInt(buffer[pos]);
 				}
 				pos += System.Runtime.InteropServices.Marshal.SizeOf(type);
 			}
