@@ -449,11 +449,11 @@ namespace Jaldefen.Bradenor.MeshLS
 		}
 
 		/* read binary faces */
-		private void ReadFacesBinary(ref StreamReader streamReader, Format format, int faceCount, int listLengthLength, int ListItemLength)
+		private void ReadFacesBinary(ref StreamReader streamReader, Format format, int faceCount, int listLengthLength, int listItemLength)
 		{
 			BinaryReader r = new BinaryReader(streamReader.BaseStream);
 			byte[] buffer;
-			int triangleCount;
+			int cellPointCount;
 			int[] pointIndex;
 			byte[] itemBuffer;
 
@@ -463,22 +463,22 @@ namespace Jaldefen.Bradenor.MeshLS
 				for(int i = 0; i < faceCount; i++)
 				{
 					buffer = r.ReadBytes(listLengthLength);
-					triangleCount = 0;
+					cellPointCount = 0;
 					if(listLengthLength == 1)
-						triangleCount = buffer[0];
+						cellPointCount = buffer[0];
 					if(listLengthLength ==2)
-						triangleCount = BitConverter.ToUInt16(reverse2(buffer, 0), 0);
+						cellPointCount = BitConverter.ToUInt16(reverse2(buffer, 0), 0);
 					if(listLengthLength == 4)
-						triangleCount = (int)BitConverter.ToUInt32(reverse4(buffer, 0), 0);
-					pointIndex = new int[triangleCount];
+						cellPointCount = (int)BitConverter.ToUInt32(reverse4(buffer, 0), 0);
+					pointIndex = new int[cellPointCount];
 					
-					itemBuffer = r.ReadBytes(triangleCount * ListItemLength);
-					for(int k = 0; k < triangleCount; k++)
+					itemBuffer = r.ReadBytes(cellPointCount * listItemLength);
+					for(int k = 0; k < cellPointCount; k++)
 					{
-						if(ListItemLength == 2)
-							pointIndex[k] = BitConverter.ToUInt16(reverse2(itemBuffer, k * ListItemLength), 0);
-						else if(ListItemLength == 4)
-							pointIndex[k] = (int)BitConverter.ToUInt32(reverse4(itemBuffer, k * ListItemLength), 0);
+						if(listItemLength == 2)
+							pointIndex[k] = BitConverter.ToUInt16(reverse2(itemBuffer, k * listItemLength), 0);
+						else if(listItemLength == 4)
+							pointIndex[k] = (int)BitConverter.ToUInt32(reverse4(itemBuffer, k * listItemLength), 0);
 						if(pointIndex[k] < 0 || pointIndex[k] >= numberOfVertices)
 						{
 							exception = "Error in input file - face index is out of range of vertices.";
@@ -486,7 +486,7 @@ namespace Jaldefen.Bradenor.MeshLS
 						}
 					}
 
-					if(triangleCount == 3)
+					if(cellPointCount == 3)
 						dataSet.AddTriangle(i, new Triangle(pointIndex[0], pointIndex[1], pointIndex[2]));
 					else
 						dataSet.AddPolygon(i, new Polygon(pointIndex));
@@ -499,25 +499,25 @@ namespace Jaldefen.Bradenor.MeshLS
 				for(int i = 0; i < faceCount; i++)
 				{
 					buffer = r.ReadBytes(listLengthLength);
-					triangleCount = 0;
+					cellPointCount = 0;
 					if(listLengthLength == 1)
-						triangleCount = buffer[0];
+						cellPointCount = buffer[0];
 					if(listLengthLength == 2)
-						triangleCount = BitConverter.ToUInt16(buffer, 0);
+						cellPointCount = BitConverter.ToUInt16(buffer, 0);
 					if(listLengthLength == 4)
-						triangleCount = (int)BitConverter.ToUInt32(buffer, 0);
-					pointIndex = new int[triangleCount];
+						cellPointCount = (int)BitConverter.ToUInt32(buffer, 0);
+					pointIndex = new int[cellPointCount];
 
-					itemBuffer = r.ReadBytes(triangleCount * ListItemLength);
-					for(int k = 0; k < triangleCount; k++)
+					itemBuffer = r.ReadBytes(cellPointCount * listItemLength);
+					for(int k = 0; k < cellPointCount; k++)
 					{
-						if(ListItemLength == 2) 
+						if(listItemLength == 2) 
 						{
-							pointIndex[k] = BitConverter.ToUInt16(itemBuffer, k * ListItemLength);
+							pointIndex[k] = BitConverter.ToUInt16(itemBuffer, k * listItemLength);
 						}
-						else if(ListItemLength == 4)
+						else if(listItemLength == 4)
 						{
-							pointIndex[k] = (int)BitConverter.ToUInt32(itemBuffer, k * ListItemLength);
+							pointIndex[k] = (int)BitConverter.ToUInt32(itemBuffer, k * listItemLength);
 						}
 						if(pointIndex[k] < 0 || pointIndex[k] >= numberOfVertices)
 						{
@@ -526,7 +526,7 @@ namespace Jaldefen.Bradenor.MeshLS
 						}
 					}
 
-					if(triangleCount == 3)
+					if(cellPointCount == 3)
 						dataSet.AddTriangle(i, new Triangle(pointIndex[0], pointIndex[1], pointIndex[2]));
 					else
 						dataSet.AddPolygon(i, new Polygon(pointIndex));
